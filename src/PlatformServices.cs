@@ -348,9 +348,7 @@ namespace Xamarin.InsightsCore
 
 			// Write file in folder
 			var filename = Path.Combine(ConfigDirectory, id);
-			// OpenWrite does not truncate. Writing less than the existing length leaves the old
-			// trailing bytes in the file.
-			return File.OpenWrite(filename);
+			return File.Create(filename);
 		}
 
 		public string[] GetDirectoryListing()
@@ -380,12 +378,14 @@ namespace Xamarin.InsightsCore
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void LogDebug(string message)
 		{
+			Console.WriteLine(message);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void LogWarning(string message)
 		{
 			message = "Warning: " + message;
+			Console.WriteLine(message);
 		}
 
 		private void CheckForNewCrashReporterReports()

@@ -6,8 +6,7 @@ namespace Xamarin.InsightsCore
 {
     /// <summary>
     /// Watches visibleViewController through KVO and raises ViewControllerChanged for each change
-    /// it reports. Because hasChildren is false, tab bar and split view parents do not subscribe.
-    /// They see its view only through CurrentView.
+    /// it reports, so its parents subscribe to it.
     /// </summary>
     internal class UINavigationControllerObserver : IUIObserver, IDisposable
     {
@@ -42,7 +41,7 @@ namespace Xamarin.InsightsCore
         {
             get
             {
-                return false;
+                return true;
             }
         }
 

@@ -5,8 +5,8 @@ namespace Xamarin.InsightsCore
     internal static class UIObserverFactory
     {
         /// <summary>
-        /// Picks an observer by the controller's runtime type. Anything unmatched, null and split
-        /// view controllers included, gets a plain observer that only records the controller.
+        /// Picks an observer by the controller's runtime type. Anything unmatched, null
+        /// included, gets a plain observer that only records the controller.
         /// </summary>
         public static IUIObserver GetObserverForUIViewController(UIViewController controller)
         {
@@ -26,6 +26,11 @@ namespace Xamarin.InsightsCore
                 var c = (UIPageViewController) controller;
                 return new UIPageViewControllerObserver(ref c);
             }	
+            if(controller as UISplitViewController != null)
+            {
+                var c = (UISplitViewController) controller;
+                return new UISplitViewControllerObserver(ref c);
+            }
 
             return new UIViewControllerObserver(ref controller);
         }

@@ -1,0 +1,9 @@
+namespace Xamarin.InsightsCore.Json
+{
+	internal class DeviceResolution
+	{
+		public float Width { get; set; }
+
+		public float Height { get; set; }
+	}
+}

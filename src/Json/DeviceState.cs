@@ -1,0 +1,9 @@
+namespace Xamarin.InsightsCore.Json
+{
+	internal class DeviceState
+	{
+		public long FreeMemory { get; set; }
+
+		public string Network { get; set; }
+	}
+}

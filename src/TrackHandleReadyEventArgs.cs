@@ -1,0 +1,8 @@
+using System;
+
+namespace Xamarin.InsightsCore
+{
+	internal class TrackHandleReadyEventArgs : EventArgs
+	{
+	}
+}
