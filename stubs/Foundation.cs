@@ -20,8 +20,7 @@ namespace MonoTouch.Foundation
     [Flags]
     public enum NSKeyValueObservingOptions
     {
-        New = 1,
-        Old = 2
+        New = 1
     }
 
     public class NSObservedChange
@@ -144,7 +143,7 @@ namespace MonoTouch.Foundation
         }
     }
 
-    // Bytes live in unmanaged memory, as a native NSData's do.
+    // Bytes live in unmanaged memory, as a native NSData's do; they stay for the process's life.
     public class NSData : NSObject
     {
         public NSData(byte[] bytes)
@@ -152,11 +151,6 @@ namespace MonoTouch.Foundation
             Length = (uint) bytes.Length;
             Bytes = Marshal.AllocHGlobal(bytes.Length);
             Marshal.Copy(bytes, 0, Bytes, bytes.Length);
-        }
-
-        ~NSData()
-        {
-            Marshal.FreeHGlobal(Bytes);
         }
 
         public IntPtr Bytes { get; private set; }

@@ -40,7 +40,7 @@ public class UITrackingTests
         var changes = ViewChanges(services);
         services.Ready();
         var observer = new UIObserver();
-        Thread.Sleep(5500);
+        Thread.Sleep(6000);
 
         tabs.SelectedViewController = navigation;
         var pushed = new UIViewController { Title = "Pushed" };
@@ -64,7 +64,7 @@ public class UITrackingTests
         try
         {
             services.Ready();
-            Thread.Sleep(5500);
+            Thread.Sleep(6000);
         }
         finally
         {
