@@ -27,7 +27,10 @@ namespace Xamarin.InsightsCore {
 				var ptr = Marshal.AllocHGlobal(len);
 
 				if(sysctlbyname(name, ptr, lenPtr, IntPtr.Zero, 0) != 0) 
+				{
+					Marshal.FreeHGlobal(ptr);
 					throw new Exception("Calling sysctlbyname failed");
+				}
 
 				return ptr;
 			}

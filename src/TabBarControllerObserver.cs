@@ -37,11 +37,13 @@ namespace Xamarin.InsightsCore
 
         void HookUpChildViewChangeEvent(UIViewController viewController)
         {
-            // The old child is unsubscribed so a tab left behind cannot keep raising events here.
-            // Only children with hasChildren true are ever subscribed, so the same test guards
-            // both sides.
+            // The old child is unsubscribed and disposed so a tab left behind cannot keep raising
+            // events here or keep its observations. Only children with hasChildren true are ever
+            // subscribed, so the same test guards both sides.
             if(childObserver != null && childObserver.hasChildren)
                 childObserver.ViewControllerChanged -= ChildObserverViewControllerChanged;
+            if(childObserver != null)
+                childObserver.Dispose ();
 
             childObserver = UIObserverFactory.GetObserverForUIViewController (viewController);
 
@@ -62,6 +64,8 @@ namespace Xamarin.InsightsCore
             observer.Dispose ();
             if(childObserver != null && childObserver.hasChildren)
                 childObserver.ViewControllerChanged -= ChildObserverViewControllerChanged;
+            if(childObserver != null)
+                childObserver.Dispose ();
         }
 
         public event EventHandler<UIViewController> ViewControllerChanged;

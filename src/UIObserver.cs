@@ -65,6 +65,8 @@ namespace Xamarin.InsightsCore
 
         public void Dispose()
         {
+            if (uiWindowObserver != null)
+                uiWindowObserver.Dispose();
         }
 
         public event EventHandler<UIViewController> ViewControllerChanged;
@@ -81,12 +83,14 @@ namespace Xamarin.InsightsCore
         /// <summary>
         /// This walks down CurrentUIObserver to the deepest observer and returns that observer's
         /// view. For example, a tab bar observer whose child is a navigation observer ends at the
-        /// navigation observer's visible controller.
+        /// navigation observer's visible controller. Before the window is observed, it is null.
         /// </summary>
         public UIViewController CurrentView
         {
             get{ 
                 var observer = CurrentUIObserver;
+                if (observer == null)
+                    return null;
                 while (observer.CurrentUIObserver !=null) 
                     observer = observer.CurrentUIObserver;
                 return observer.CurrentView;

@@ -51,6 +51,8 @@ namespace Xamarin.InsightsCore
                 observer.Dispose ();
             if(childObserver != null && childObserver.hasChildren)
                 childObserver.ViewControllerChanged -= ChildObserverViewControllerChanged;
+            if(childObserver != null)
+                childObserver.Dispose ();
         }
 
         public event EventHandler<UIViewController> ViewControllerChanged;

@@ -73,12 +73,15 @@ namespace Xamarin.InsightsCore
         }
 
         /// <summary>
-        /// Releases only the KVO token; the child observer and its subscription are left as they
-        /// are.
+        /// Releases the KVO token, then unsubscribes from and disposes the child observer.
         /// </summary>
         public void Dispose()
         {
             observer.Dispose();
+            if(childObserver != null && childObserver.hasChildren)
+                childObserver.ViewControllerChanged -= ChildObserverViewControllerChanged;
+            if(childObserver != null)
+                childObserver.Dispose();
         }
 
         protected virtual void OnViewChanged(UIViewController view)

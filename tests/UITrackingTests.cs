@@ -40,6 +40,7 @@ public class UITrackingTests
         var changes = ViewChanges(services);
         services.Ready();
         var observer = new UIObserver();
+        Assert.Null(observer.CurrentView);
         Thread.Sleep(6000);
 
         tabs.SelectedViewController = navigation;
