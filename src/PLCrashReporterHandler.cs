@@ -57,7 +57,7 @@ namespace Xamarin.InsightsCore {
 				// Any exception from allocating or copying is reported here, and data can then
 				// still be null when the purge below runs.
 				try {
-					data = new byte [(long)crashData.Length];
+					data = new byte [crashData.Length];
 					Marshal.Copy(crashData.Bytes, data, 0, Convert.ToInt32(crashData.Length));
 				} catch (Exception ex) {
 					ex.Data["crashData"] = crashData;

@@ -15,6 +15,7 @@ using MonoTouch.Foundation;
 using MonoTouch.ObjCRuntime;
 using MonoTouch.UIKit;
 using Xamarin.InsightsCore.Json;
+using Xamarin.InsightsCore.Resources.TrackStrings;
 using Xamarin.InsightsCore.States;
 using AppState = Xamarin.InsightsCore.Json.AppState;
 
@@ -55,8 +56,8 @@ namespace Xamarin.InsightsCore
 			{
 				var deviceResolution = new DeviceResolution
 				{
-					Width = (float) UIScreen.MainScreen.Bounds.Width,
-					Height = (float) UIScreen.MainScreen.Bounds.Height
+					Width = UIScreen.MainScreen.Bounds.Width,
+					Height = UIScreen.MainScreen.Bounds.Height
 				};
 				UpdateDeviceResolution(deviceResolution);
 			});
@@ -164,14 +165,13 @@ namespace Xamarin.InsightsCore
 			if(uiViewController == null)
 				return;
 
-			const string id = "X-UIView-Changed";
 			var extras = new Dictionary<string, string>();
 
-			extras.Add("viewTitle", uiViewController.Title);
-			extras.Add("viewHandle", uiViewController.Handle.ToString());
-			extras.Add("nibName", uiViewController.NibName);
+			extras.Add(UIChanged.Title, uiViewController.Title);
+			extras.Add(UIChanged.Handle, uiViewController.Handle.ToString());
+			extras.Add(UIChanged.NibName, uiViewController.NibName);
 
-			EmitTrackEvent(id, extras);
+			EmitTrackEvent(UIChanged.Key, extras);
 		}
 
 		public void InjectMockEventEmitter(IMockUnhandledExceptionEventEmitter eventEmitter)
@@ -265,7 +265,7 @@ namespace Xamarin.InsightsCore
 
 		public AppState GetAppStateBlocking()
 		{
-			return new AppState {Backgrounded = IsBackgrounded(), MemoryUse = MemoryHelper.GetResidentSize(), Orientation = "unknown"};
+			return new AppState {Backgrounded = IsBackgrounded(), MemoryUse = MemoryHelper.GetResidentSize(), Orientation = Orientation.Unknown};
 		}
 
 		public DeviceState GetDeviceStateBlocking()
@@ -400,7 +400,7 @@ namespace Xamarin.InsightsCore
 		private void HandlePendingCrashReporterReport()
 		{
 			var data = crashReporterHandler.PendingCrashReports;
-			var eventArgs = new PortableCrashBlobEventArgs(data, "plcrashreporter");
+			var eventArgs = new PortableCrashBlobEventArgs(data, CrashBlobTypes.PLCrashReporter);
 			EventHandler<PortableCrashBlobEventArgs> handler = NewCrashBlob;
 			if (handler != null)
 				handler(this, eventArgs);
@@ -465,7 +465,7 @@ namespace Xamarin.InsightsCore
 								  .Subtract(new DateTime(1970, 1, 1))
 								  .TotalMilliseconds;
 
-			EmitTrackEvent("X-Startup-Timing", "X-Xamarin-Duration", duration.ToString(CultureInfo.InvariantCulture));
+			EmitTrackEvent(StartupTiming.Key, StartupTiming.EstimatedStartupTime, duration.ToString(CultureInfo.InvariantCulture));
 		}
 	}
 
